@@ -4,7 +4,6 @@ using System.Data;
 using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.VMGold.Common;
 
 namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 {

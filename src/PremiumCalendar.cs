@@ -3,7 +3,6 @@ using System.Data;
 using Bralerio.Shared.DataAccess; 
 using Bralerio.Shared.Report;
 using Bralerio.AppServices.Exception;
-using Bralerio.Shared.VMGold.Common.Constants;
 
 namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 {
