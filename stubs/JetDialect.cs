@@ -21,6 +21,7 @@ namespace JetStandIn
         private static readonly Regex Select = new Regex(@"\bSELECT\b", Options);
         private static readonly Regex From = new Regex(@"\GFROM\b", Options);
         private static readonly Regex AliasedItem = new Regex(@"^(.*\S)\s+AS\s+\[?(\w+)\]?\s*$", Options | RegexOptions.Singleline);
+        private static readonly Regex QualifiedColumn = new Regex(@"^(\s*(?:DISTINCT\s+)?\w+\.\[?(\w+)\]?)(\s*)$", Options);
         private static readonly Regex DatabasePath = new Regex(@"\[([^\[\]]*[/\\.][^\[\]]*)\]\.(?=[A-Za-z_])", Options);
 
         /// <summary>
@@ -28,7 +29,8 @@ namespace JetStandIn
         /// derived tables become (SELECT ...), &amp; and + become ||, a trailing comma before a
         /// closing bracket goes, Left(, Right( and IsNull( call the functions registered as
         /// JetLeft, JetRight and JetIsNull, and a column alias used again later in the same SELECT
-        /// list is replaced by its expression.
+        /// list is replaced by its expression, and a plain T.Column in a SELECT list gets AS Column,
+        /// so that an ORDER BY closing a UNION finds the output column by that name.
         /// </summary>
         public static string Translate(string sql)
         {
@@ -47,7 +49,7 @@ namespace JetStandIn
             text = Concatenation.Replace(text, "||");
             text = TrailingComma.Replace(text, "$1)");
             text = KeywordCall.Replace(text, "Jet$1(");
-            text = InlineAliases(text);
+            text = RewriteSelectLists(text);
             return Masked.Replace(text, delegate(Match m) { return literals[int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)]; });
         }
 
@@ -79,10 +81,11 @@ namespace JetStandIn
 
         /// <summary>
         /// Jet lets a SELECT list use an alias defined earlier in the same list; SQLite does not,
-        /// so each such use is replaced by the aliased expression. Lists are handled from the last
-        /// SELECT to the first, so earlier positions stay valid.
+        /// so each such use is replaced by the aliased expression. SQLite finds the output column
+        /// that a UNION's ORDER BY names only by an AS name, so plain T.Column items get one. Lists
+        /// are handled from the last SELECT to the first, so earlier positions stay valid.
         /// </summary>
-        private static string InlineAliases(string text)
+        private static string RewriteSelectLists(string text)
         {
             MatchCollection selects = Select.Matches(text);
             for (int k = selects.Count - 1; k >= 0; k--)
@@ -131,6 +134,12 @@ namespace JetStandIn
                     if (aliased.Success)
                     {
                         aliases[aliased.Groups[2].Value] = aliased.Groups[1].Value;
+                    }
+                    Match column = QualifiedColumn.Match(item);
+                    if (column.Success)
+                    {
+                        item = column.Groups[1].Value + " AS " + column.Groups[2].Value + column.Groups[3].Value;
+                        changed = true;
                     }
                     list.Append(b == 0 ? "" : ",").Append(item);
                 }
