@@ -265,7 +265,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 customerDataQyery.Append(" inner join UXPolicy P ON F.PoliKey = P.PoliKey)");
 
                 customerDataQyery.Append(customerQyeryWhereClause);
-                customerDataQyery.Append(" Order By F.PoliKey,F.FundID,F.TranDate,F.TranID");
+                if (!ConsiderNegativeUnits)
+                    customerDataQyery.Append(" Order By F.PoliKey,F.FundID,F.TranDate,F.TranID");
                 // The second-source half keeps only temp policies with InsuID 0. CDbl converts
                 // F.PoliKey so it can be compared with the temp table's PoliKey. This WHERE comes
                 // inside customerQyeryWhereClause, after the closing parenthesis.
@@ -283,6 +284,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     // output FundId uses the same ids as the first source.
                     customerDataQyery.Append("INNER JOIN UXFundMast ON F.FundId=UXFundMast.VMProFundID)");
                     customerDataQyery.Append(customerQyeryWhereClause);
+                    // A UNION is ordered once, after its last SELECT, by the output column names.
+                    customerDataQyery.Append(" Order By PoliKey,FundID,TranDate");
 
                 }
 
