@@ -2,8 +2,11 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using Bralerio.Shared.DataAccess;
+using Bralerio.Shared.Report;
 using JetStandIn;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -55,6 +58,38 @@ namespace MIReportData.Tests
                 }
             }
             return new DataLib();
+        }
+
+        /// <summary>
+        /// The rows that most tests share (ReportData.sql).
+        /// </summary>
+        public static string Data
+        {
+            get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ReportData.sql")); }
+        }
+
+        /// <summary>
+        /// A parameter bag from name and value pairs.
+        /// </summary>
+        public static ProcessParameters Parameters(params object[] namesAndValues)
+        {
+            ProcessParameters parameters = new ProcessParameters();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                parameters.Add((string)namesAndValues[i], namesAndValues[i + 1]);
+            }
+            return parameters;
+        }
+
+        /// <summary>
+        /// Each row's values of the given columns, joined by |, in ordinal order.
+        /// </summary>
+        public static string[] Cells(DataTable table, params string[] columns)
+        {
+            return table.Rows.Cast<DataRow>()
+                .Select(row => string.Join("|", columns.Select(c => Convert.ToString(row[c], CultureInfo.InvariantCulture))))
+                .OrderBy(cells => cells, StringComparer.Ordinal)
+                .ToArray();
         }
 
         /// <summary>
