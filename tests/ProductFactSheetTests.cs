@@ -1,0 +1,53 @@
+using System.Data;
+using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI;
+using Xunit;
+using static MIReportData.Tests.ReportDatabase;
+
+namespace MIReportData.Tests
+{
+    public class ProductFactSheetTests
+    {
+        private const string ExpiredCharge = "INSERT INTO UXPremAllocChar (ProdID, CharStarDate, CharEndDate, AlloChar) VALUES (1, '1990-01-01', '1999-12-31', 99);";
+
+        private static DataSet Run(string rows, DataView products, DataView insurers)
+        {
+            return new ProductFactSheet(Create(rows)).ProcessReportData(Parameters("BrochurePath", "brochures", "DecryptedPath", "decrypted",
+                "TempProductTable", products, "TempInsurerTable", insurers));
+        }
+
+        [Fact]
+        public void FactSheetOfTheChosenProduct()
+        {
+            DataSet data = Run(Data + ExpiredCharge, View("LookUpID", 1), View("LookUpID"));
+
+            Assert.Equal(new[] { "1|Sun Life Insurance|No|Yes|Always Same|growth.pdf" }, Cells(data.Tables["ProductData"], "ProdID", "InsuName", "JoinLifeAvai", "UnitLink", "TermPTSame", "BrocName"));
+            Assert.Equal(new[] { "1|ULIP" }, Cells(data.Tables["ProductGroup"], "ProdID", "ProdGrouName"));
+            Assert.Equal(new[] { "1|Sun Debt Fund|1", "1|Sun Equity Fund|1.35" }, Cells(data.Tables["FundData"], "ProdID", "FundName", "Charges"));
+            Assert.Equal(new[] { "1|M|Monthly", "1|Y|Yearly" }, Cells(data.Tables["PremModesData"], "ProdID", "Mode", "ListFielText"));
+            Assert.Equal(new[] { "1|ADB" }, Cells(data.Tables["RiderData"], "ProdID", "RideShorName"));
+            Assert.Equal(new[] { "2", "5" }, Cells(data.Tables["PremiumAllocationCharges"], "AlloChar"));
+            Assert.Equal(new[] { "1|60" }, Cells(data.Tables["PolicyAdminCharges"], "ProdID", "InitChar"));
+            Assert.Equal(new[] { "30|1.2", "40|2.4" }, Cells(data.Tables["MortalityCharges"], "Age", "MaleChar"));
+            Assert.Empty(data.Tables["CashFlowData"].Rows);
+        }
+
+        [Fact]
+        public void UserCashFlowRowsOfARuleWinOverItsDefaultRows()
+        {
+            DataSet data = Run(Data, View("LookUpID", 2), View("LookUpID"));
+
+            Assert.Equal(new[]
+            {
+                "1|3|User|Multiple|10:25 year(s)|4 year(s) from commencement and thereafter every 4 year till 20 year(s)  maturity|12% of sum assured",
+                "2|2|Default|Single|10:25 year(s)| On maturity|100% of sum assured (Compounding)"
+            }, Cells(data.Tables["CashFlowData"], "CashFlowRuleId", "CashFlowKey", "Source", "Frequency", "AppliesTo", "When", "HowMuch"));
+        }
+
+        [Fact]
+        public void NoMatchingProductGivesAnEmptyDataSet()
+        {
+            Assert.Empty(Run(Data, View("LookUpID"), View("LookUpID", 2)).Tables);
+            Assert.Empty(Run(Data, View("LookUpID", 1), View("LookUpID", 2)).Tables);
+        }
+    }
+}
