@@ -1,6 +1,7 @@
 -- Sample data of the example: two customer groups, three members, policies of this application
 -- and of the companion one (insurer 0), products with features, riders, funds and charges, and
 -- unit-linked transactions with their NAVs.
+-- The tests start from these rows too (tests/ReportDatabase.cs).
 INSERT INTO UCGrouMast VALUES (1, 'G001', 'Sharma Family', 11), (2, 'G002', 'Mehta Family', 21);
 INSERT INTO UCGrouDeta (MembID, GrouID, MembInde, ShorName, FullName, Salutation, LastName, Gender, BirtDate,
   OffiAddrID, ResiAddrID, Addr1, City, PinCode, SubAreaID, PersEmai, BusiEmai, DefaLandLine, DefaMobi) VALUES

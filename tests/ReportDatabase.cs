@@ -61,11 +61,11 @@ namespace MIReportData.Tests
         }
 
         /// <summary>
-        /// The rows that most tests share (ReportData.sql).
+        /// The rows that most tests share: the example's sample data (example/sample.sql).
         /// </summary>
         public static string Data
         {
-            get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ReportData.sql")); }
+            get { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample.sql")); }
         }
 
         /// <summary>
