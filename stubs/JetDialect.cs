@@ -72,7 +72,7 @@ namespace JetStandIn
         private static DateTime ParseDate(string text)
         {
             DateTime date;
-            if (DateTime.TryParseExact(text.Trim(), new string[] { "dd/MMM/yyyy", "d/MMM/yyyy", "MM/dd/yyyy", "M/d/yyyy", "yyyy-MM-dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+            if (DateTime.TryParseExact(text.Trim(), "dd/MMM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
             {
                 return date;
             }

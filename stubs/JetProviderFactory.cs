@@ -1,7 +1,6 @@
 // Stand-in for the Microsoft Access (Jet) engine: the provider factory that a host registers under
 // the providerName of its config. Its connections run Jet SQL on SQLite.
 using System.Data.Common;
-using Microsoft.Data.Sqlite;
 
 namespace JetStandIn
 {
@@ -12,16 +11,6 @@ namespace JetStandIn
         public override DbConnection CreateConnection()
         {
             return new JetConnection();
-        }
-
-        public override DbCommand CreateCommand()
-        {
-            return new JetCommand();
-        }
-
-        public override DbParameter CreateParameter()
-        {
-            return new SqliteParameter();
         }
     }
 }
