@@ -35,11 +35,13 @@ INSERT INTO Policies (PolicyNo, MembId, InsuID, ComDate, PremEndDate, FUPDate, P
         }
 
         [Fact]
-        public void TheWindowRunsFromAprilToMarch()
+        public void TheWindowRunsFromTheFirstOfAprilToTheThirtyFirstOfMarch()
         {
-            DataSet data = Run(Create(Data), 2026, false, false, false, View("Application,LookUpID"));
+            DataLib dataLib = Create(Data + "INSERT INTO UXPoliPremSche VALUES (1, '2025-03-31', 'Y', 1), (1, '2025-04-01', 'Y', 2), (1, '2026-03-31', 'Y', 3), (1, '2026-04-01', 'Y', 4);");
 
-            Assert.Equal(new[] { "SUN-100|2026-06-15", "SUN-200|2027-01-10" }, Cells(data.Tables["PremCalenData"], "PoliNumb", "DueDate"));
+            DataSet data = Run(dataLib, 2025, false, false, false, View("Application,LookUpID"));
+
+            Assert.Equal(new[] { "2025-04-01", "2025-06-15", "2026-03-31" }, Cells(data.Tables["PremCalenData"].Select("PoliNumb = 'SUN-100'").CopyToDataTable(), "DueDate"));
             Assert.Single(data.Tables);
         }
 
