@@ -25,12 +25,12 @@ namespace JetStandIn
         private static readonly Regex DatabasePath = new Regex(@"\[([^\[\]]*[/\\.][^\[\]]*)\]\.(?=[A-Za-z_])", Options);
 
         /// <summary>
-        /// Returns the SQL in SQLite's dialect: #date# literals become 'yyyy-MM-dd', [SELECT ...].
-        /// derived tables become (SELECT ...), &amp; and + become ||, a trailing comma before a
-        /// closing bracket goes, Left(, Right( and IsNull( call the functions registered as
-        /// JetLeft, JetRight and JetIsNull, and a column alias used again later in the same SELECT
-        /// list is replaced by its expression, and a plain T.Column in a SELECT list gets AS Column,
-        /// so that an ORDER BY closing a UNION finds the output column by that name.
+        /// Returns the SQL in SQLite's dialect: #date# literals become 'yyyy-MM-dd'; [SELECT ...].
+        /// derived tables become (SELECT ...); &amp; and + become ||; a trailing comma before a
+        /// closing bracket goes; Left(, Right( and IsNull( call the functions registered as
+        /// JetLeft, JetRight and JetIsNull; a column alias used again later in the same SELECT list
+        /// is replaced by its expression; and a plain T.Column in a SELECT list gets AS Column, so
+        /// that an ORDER BY closing a UNION finds the output column by that name.
         /// </summary>
         public static string Translate(string sql)
         {
