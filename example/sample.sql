@@ -55,9 +55,10 @@ INSERT INTO UXPoliAdmiChar (ProdID, CharStarDate, CharEndDate, Mode, PaymMode, T
   InitChar, InitCharUnit) VALUES (1, '2010-01-01', '2099-12-31', 'M', 'Y', 10, 30, 0, 5000000, 60, 'Rs');
 INSERT INTO UXMortChar VALUES (1, '2010-01-01', '2099-12-31', 30, 'Y', 1.2, 1.0, 1000, 'per 1000', 'A'),
   (1, '2010-01-01', '2099-12-31', 40, 'Y', 2.4, 2.0, 1000, 'per 1000', 'A');
-INSERT INTO SXProdCashFlowMast VALUES (1, 'Survival benefit', 2), (2, 'Maturity benefit', 2);
+INSERT INTO SXProdCashFlowMast VALUES (1, 'Survival benefit', 2), (2, 'Maturity benefit', 2), (3, 'Loyalty benefit', 2);
 INSERT INTO UXProdCashFlowMast VALUES (1, 1, 'Survival payout', 'G', 1, 10, 25, 5, 1, 5, 20, 2, 10, 1, 0, 2, 'Default'),
-  (2, 2, 'Maturity payout', 'N', 0, 10, 25, 0, 2, 1, 0, 2, 100, 1, 1, 2, 'Default');
+  (2, 2, 'Maturity payout', 'N', 0, 10, 25, 0, 2, 1, 0, 2, 100, 1, 1, 2, 'Default'),
+  (3, 4, 'Loyalty payout', 'N', 1, 10, 25, 10, 1, 5, 0, 2, 5, 1, 0, 2, 'Default');
 INSERT INTO UXProdCashFlowUser VALUES (1, 3, 'Survival payout (revised)', 'G', 1, 10, 25, 4, 1, 4, 20, 2, 12, 1, 0, 2, 'User');
 
 INSERT INTO UXPolicy VALUES

@@ -18,6 +18,7 @@ namespace JetStandIn
         private static readonly Regex Concatenation = new Regex(@"[&+]", Options);
         private static readonly Regex TrailingComma = new Regex(@",(\s*)\)", Options);
         private static readonly Regex KeywordCall = new Regex(@"\b(Left|Right|IsNull)\s*\(", Options);
+        private static readonly Regex TextCall = new Regex(@"\bCStr\s*\(", Options);
         private static readonly Regex Select = new Regex(@"\bSELECT\b", Options);
         private static readonly Regex From = new Regex(@"\GFROM\b", Options);
         private static readonly Regex AliasedItem = new Regex(@"^(.*\S)\s+AS\s+\[?(\w+)\]?\s*$", Options | RegexOptions.Singleline);
@@ -28,7 +29,8 @@ namespace JetStandIn
         /// Returns the SQL in SQLite's dialect: #date# literals become 'yyyy-MM-dd'; [SELECT ...].
         /// derived tables become (SELECT ...); &amp; and + become ||; a trailing comma before a
         /// closing bracket goes; Left(, Right( and IsNull( call the functions registered as
-        /// JetLeft, JetRight and JetIsNull; a column alias used again later in the same SELECT list
+        /// JetLeft, JetRight and JetIsNull; a CStr(...) call is cast AS TEXT, so that SQLite
+        /// compares its text with a number as text, as Jet does by value; a column alias used again later in the same SELECT list
         /// is replaced by its expression; and a plain T.Column in a SELECT list gets AS Column, so
         /// that an ORDER BY closing a UNION finds the output column by that name.
         /// </summary>
@@ -49,6 +51,7 @@ namespace JetStandIn
             text = Concatenation.Replace(text, "||");
             text = TrailingComma.Replace(text, "$1)");
             text = KeywordCall.Replace(text, "Jet$1(");
+            text = CastTextCalls(text);
             text = RewriteSelectLists(text);
             return Masked.Replace(text, delegate(Match m) { return literals[int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)]; });
         }
@@ -77,6 +80,30 @@ namespace JetStandIn
                 return date;
             }
             return DateTime.Parse(text.Trim(), CultureInfo.CurrentCulture);
+        }
+
+        /// <summary>
+        /// A function's result has no affinity in SQLite, so CStr(0)=0 compares text with a number
+        /// and is never true; wrapped as CAST(CStr(...) AS TEXT) the number is read as text too.
+        /// Calls are handled from the last to the first, so inner calls are wrapped first.
+        /// </summary>
+        private static string CastTextCalls(string text)
+        {
+            MatchCollection calls = TextCall.Matches(text);
+            for (int k = calls.Count - 1; k >= 0; k--)
+            {
+                int depth = 0;
+                for (int i = calls[k].Index + calls[k].Length - 1; i < text.Length; i++)
+                {
+                    depth += text[i] == '(' ? 1 : text[i] == ')' ? -1 : 0;
+                    if (depth == 0)
+                    {
+                        text = text.Substring(0, calls[k].Index) + "CAST(" + text.Substring(calls[k].Index, i + 1 - calls[k].Index) + " AS TEXT)" + text.Substring(i + 1);
+                        break;
+                    }
+                }
+            }
+            return text;
         }
 
         /// <summary>

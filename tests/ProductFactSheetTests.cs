@@ -39,7 +39,8 @@ namespace MIReportData.Tests
             Assert.Equal(new[]
             {
                 "1|3|User|Multiple|10:25 year(s)|4 year(s) from commencement and thereafter every 4 year till 20 year(s)  maturity|12% of sum assured",
-                "2|2|Default|Single|10:25 year(s)| On maturity|100% of sum assured (Compounding)"
+                "2|2|Default|Single|10:25 year(s)| On maturity|100% of sum assured (Compounding)",
+                "3|4|Default|Multiple|10:25 year(s)|10 year(s) from commencement and thereafter every 5 year till  maturity|5% of sum assured"
             }, Cells(data.Tables["CashFlowData"], "CashFlowRuleId", "CashFlowKey", "Source", "Frequency", "AppliesTo", "When", "HowMuch"));
         }
 
