@@ -30,9 +30,10 @@ namespace JetStandIn
         /// derived tables become (SELECT ...); &amp; and + become ||; a trailing comma before a
         /// closing bracket goes; Left(, Right( and IsNull( call the functions registered as
         /// JetLeft, JetRight and JetIsNull; a CStr(...) call is cast AS TEXT, so that SQLite
-        /// compares its text with a number as text, as Jet does by value; a column alias used again later in the same SELECT list
-        /// is replaced by its expression; and a plain T.Column in a SELECT list gets AS Column, so
-        /// that an ORDER BY closing a UNION finds the output column by that name.
+        /// compares its text with a number as text, as Jet does by value; a column alias used
+        /// again later in the same SELECT list is replaced by its expression; and a plain T.Column
+        /// in a SELECT list gets AS Column, so that an ORDER BY closing a UNION finds the output
+        /// column by that name.
         /// </summary>
         public static string Translate(string sql)
         {
