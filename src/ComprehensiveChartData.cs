@@ -76,7 +76,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 customerGroupView = (DataView) processParameters.Item("TempCustomerGroupTable").Value;
                 policyHolderView = (DataView) processParameters.Item("TempPolicyHolderTable").Value;
                 policyStatusView = (DataView) processParameters.Item("TempPolicyStatus").Value;
-                string cashFlowDate = Convert.ToDateTime(processParameters.Item("CashFlowDate").Value).ToString("dd/MMM/yyyy");
+                string cashFlowDate = Convert.ToDateTime(processParameters.Item("CashFlowDate").Value).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 if ((agencyView != null) && (agencyView.Count != 0))
                 {
                     int index;

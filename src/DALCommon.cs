@@ -81,22 +81,22 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             try
             {
                 tempDBPath = ConfigurationManager.AppSettings["TempDBPath"].ToString();
-                navUpToDate = Convert.ToDateTime(navUpToDate).ToString("dd/MMM/yyyy");
+                navUpToDate = Convert.ToDateTime(navUpToDate).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 if (tranDateUpTo.Trim() == "")
                 {
-                    tranDateUpTo = DateTime.Today.ToString("dd/MMM/yyyy");
+                    tranDateUpTo = DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    tranDateUpTo = Convert.ToDateTime(tranDateUpTo).ToString("dd/MMM/yyyy");
+                    tranDateUpTo = Convert.ToDateTime(tranDateUpTo).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (fromDate.Trim().Length != 0)
                 {
-                    fromDate = Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy");
+                    fromDate = Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 if (toDate.Trim().Length != 0)
                 {
-                    toDate = Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy");
+                    toDate = Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 this.DropTempTable(conn, tempDBPath, newTableName);
                 createCommand = "CREATE TABLE [" + tempDBPath + "]." + newTableName + "( [FUNDID] Long CONSTRAINT PrimaryKey PRIMARY KEY ,[NAVDATE] DateTime NOT NULL , [NAV] Single NULL)";

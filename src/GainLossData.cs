@@ -95,11 +95,11 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 {
                     // The date is formatted dd/MMM/yyyy because it is embedded in Access #date#
                     // literals, where a month name avoids day/month ambiguity.
-                    currentDate = Convert.ToDateTime(processParameters.Item("TranDateUpTo").Value).ToString("dd/MMM/yyyy");
+                    currentDate = Convert.ToDateTime(processParameters.Item("TranDateUpTo").Value).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    currentDate = DateTime.Today.ToString("dd/MMM/yyyy");
+                    currentDate = DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 //Making Customer Query

@@ -202,8 +202,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 {
                     // Dates are reformatted only when both ends are given; otherwise no date
                     // filter is applied.
-                    fromDate = Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy");
-                    toDate = Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy");
+                    fromDate = Convert.ToDateTime(fromDate).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    toDate = Convert.ToDateTime(toDate).ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 //<--------------------Making FundLeder table--------------->

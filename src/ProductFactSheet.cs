@@ -161,7 +161,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // Only the fund charge row that is in force today is joined. Today's date is
                 // formatted as dd/MMM/yyyy so Jet reads the day and month without ambiguity. The [
                 // ... ]. form is Jet's bracketed derived-table syntax.
-                queryFactSheet.Append("LEFT JOIN [SELECT * FROM UXFundManaChar WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy") + "# ");
+                queryFactSheet.Append("LEFT JOIN [SELECT * FROM UXFundManaChar WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# ");
                 queryFactSheet.Append("BETWEEN CharStarDate AND CharEndDate]. AS M ON (P.FundID = M.FundID AND P.ProdID = M.ProdID))");
                 queryFactSheet.Append(endingInfo);
                 fundInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "FundData");
@@ -208,7 +208,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append(endingInfo);
                 // Only the allocation charge rows that are in force today are kept. The policy
                 // admin and mortality charge queries below use the same date filter.
-                queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN P.CharStarDate AND P.CharEndDate");
+                queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
                 premiumAllocationChargeTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "PremiumAllocationCharges");
                 factSheetDataSet.Tables.Add(premiumAllocationChargeTable);
 
@@ -219,7 +219,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append("FROM ((UXPoliAdmiChar As P INNER JOIN UXProdMast AS PR ON P.ProdID = PR.ProdID)");
                 queryFactSheet.Append("INNER JOIN UXInsuMast I ON PR.InsuID = I.InsuID) ");
                 queryFactSheet.Append(endingInfo);
-                queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN P.CharStarDate AND P.CharEndDate");
+                queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
                 policyAdminChargeTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "PolicyAdminCharges");
                 factSheetDataSet.Tables.Add(policyAdminChargeTable);
 
@@ -232,7 +232,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append(endingInfo);
                 // Only mortality rows whose Remark is 'A' are kept.
                 queryFactSheet.Append(" WHERE P.Remark = 'A'");
-                queryFactSheet.Append(" AND #" + System.DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN P.CharStarDate AND P.CharEndDate");
+                queryFactSheet.Append(" AND #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
                 mortalityChargeTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "MortalityCharges");
                 factSheetDataSet.Tables.Add(mortalityChargeTable);
 

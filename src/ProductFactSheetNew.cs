@@ -183,7 +183,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 builder.Append(sqlJoinExpression);
                 // The date is a Jet literal between # signs. Writing the month as a name keeps day
                 // and month from being swapped. Only fund charges in force today are kept.
-                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN P.CharStarDate AND P.CharEndDate");
+                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
                 
 
                 fundTable = dataLib.GetDataTable(connection, builder.ToString(), "FundManagementCharges");
@@ -200,7 +200,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // This WHERE tests columns from the left-joined charge table, so a product with no
                 // charge row in force today is left out of this table rather than returned with
                 // nulls.
-                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN PC.CharStarDate AND PC.CharEndDate ");
+                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN PC.CharStarDate AND PC.CharEndDate ");
                 // Rows are grouped by product and then ordered by ascending term, PPT, premium and
                 // policy-year bands, so each product's slabs come out in range order.
                 builder.Append("ORDER BY PC.ProdID, PC.TermFrom, PC.TermTo, PC.PPTFrom, PC.PPTTo, PC.PremFrom, PC.PremTo, PC.PoliYearFrom, PC.PoliYearTo");
@@ -218,7 +218,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 builder.Append(sqlJoinExpression);
                 // As with premium allocation, products without an admin charge row in force today
                 // are dropped from this table.
-                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy") + "# BETWEEN PC.CharStarDate AND PC.CharEndDate ");
+                builder.Append(" WHERE #" + DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN PC.CharStarDate AND PC.CharEndDate ");
                 builder.Append("ORDER BY PC.ProdID, PC.TermFrom, PC.TermTo, PC.PPTFrom, PC.PPTTo, PC.SumFrom, PC.SumTo, PC.PremFrom, PC.PremTo, PC.InitCharFromMont, PC.InitCharToMont");
                
 

@@ -80,7 +80,7 @@ namespace JetStandIn
             {
                 return date;
             }
-            return DateTime.Parse(text.Trim(), CultureInfo.CurrentCulture);
+            return DateTime.Parse(text.Trim(), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
