@@ -247,7 +247,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query.Append(" WHERE A.PoliStatCode IN(" + policyStatusCodes + ")");
                 if (agentIds != "")
                 {
-                    query.Append(" AND A.AgenID IN (" + agentIds + ")");
+                    query.Append(" AND A.AgenID IN (" + agentIds.TrimEnd(',') + ")");
                 }
                 reportTable = this.datalib.GetDataTable(connection, query.ToString(), "outputData");
                 dataSet = new DataSet("RECompreChartDataSet");
@@ -293,7 +293,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query.Append(" WHERE P.PoliStatCode IN (" + policyStatusCodes + ")");
                 if (agentIds != "")
                 {
-                    query.Append(" AND P.AgenID IN (" + agentIds + ")");
+                    query.Append(" AND P.AgenID IN (" + agentIds.TrimEnd(',') + ")");
                 }
                 premiumCalendarTable = this.datalib.GetDataTable(connection, query.ToString(), "PremiumCalendarData");
                 dataSet.Tables.Add(premiumCalendarTable);
@@ -309,7 +309,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     query.Append(" WHERE P.Status IN (" + licStatusCodes + ")");
                     if (vmProAgencyCodes != "")
                     {
-                        query.Append(" AND P.AgencyCd IN (" + vmProAgencyCodes + ")");
+                        query.Append(" AND P.AgencyCd IN (" + vmProAgencyCodes.TrimEnd(',') + ")");
                     }
                     DataTable licPremiumCalendarTable = this.datalib.GetDataTable(connection, query.ToString(), "PremiumCalendarDataVMPro");
                     dataSet.Tables.Add(licPremiumCalendarTable);

@@ -84,7 +84,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     {
                         // Agency codes are split by source: VMPro codes are quoted text for the
                         // licensed query, and the others are parsed as integers for P.AgenID. Both
-                        // lists keep a trailing comma, which Access accepts in IN lists.
+                        // lists' trailing commas are trimmed where their IN clauses are built.
                         if (Agency[c].Row["Application"].ToString() == "VMPro")
                         {
                             ulipAgencyCode = ulipAgencyCode + "'" + Agency[c].Row[1].ToString().Replace("'", "''") + "',";
@@ -237,7 +237,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 }
                 if (agencyCodes != "")
                 {
-                    strcontion = " Where P.AgenID IN (" + agencyCodes + ")";
+                    strcontion = " Where P.AgenID IN (" + agencyCodes.TrimEnd(',') + ")";
                 }
                 if (fromDate != "" && toDate != "")
                 {
@@ -292,7 +292,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         strbuild.Append(strbuildIN);
                         if (ulipAgencyCode != "")
                         {
-                            strbuild.Append(" WHERE P.AgencyCd IN (" + ulipAgencyCode + ")");
+                            strbuild.Append(" WHERE P.AgencyCd IN (" + ulipAgencyCode.TrimEnd(',') + ")");
                             if (fromDate != "" && toDate != "")
                             {
                                 strcontion = " AND (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";

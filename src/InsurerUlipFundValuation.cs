@@ -203,7 +203,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 }
                 if (strAgent != "")
                 {
-                    strInsClause = strInsClause + " AND P.AgenID IN (" + strAgent + ")";
+                    strInsClause = strInsClause + " AND P.AgenID IN (" + strAgent.TrimEnd(',') + ")";
                 }
                 customerDataQyery.Append(strInsClause);
                 // The second-source SELECT rebuilds its own join text. It reuses only the group
@@ -234,7 +234,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     customerDataQyery.Append("Where UnitLink = true ");
                     if (strSatAgent != "")
                     {
-                        customerDataQyery.Append(" AND P.AgencyCd IN (" + strSatAgent + ")");
+                        customerDataQyery.Append(" AND P.AgencyCd IN (" + strSatAgent.TrimEnd(',') + ")");
                     }
                 }
 

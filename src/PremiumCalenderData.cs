@@ -89,8 +89,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 // Agencies are split by their Application column. Rows from any application other
                 // than "VMPro" go into a numeric IN list for this database; VMPro rows go into a
-                // quoted IN list used only by the companion query. Each list keeps a trailing
-                // comma, and the IN clause is built with that comma in place.
+                // quoted IN list used only by the companion query. Each list's trailing comma is
+                // trimmed where its IN clause is built.
                 if (viewTempAgency != null && viewTempAgency.Count != 0)
                 {
                     for (int i = 0; i < viewTempAgency.Count; i++)
@@ -221,7 +221,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // empties this database's half, so that only companion policies appear.
                 if (agencyCzSql != "")
                 {
-                    queryPremCalend.Append(" WHERE P.AgenID IN (" + agencyCzSql + ") AND ");
+                    queryPremCalend.Append(" WHERE P.AgenID IN (" + agencyCzSql.TrimEnd(',') + ") AND ");
                 }
                 else if (displayLicInfo && agencyCzSql == "" && vmProAgencyCzSql != "")
                 {
@@ -272,7 +272,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     }
                     if (vmProAgencyCzSql != "")
                     {
-                        queryPremCalend.Append(" WHERE A.AgencyCd IN (" + vmProAgencyCzSql + ") AND ");
+                        queryPremCalend.Append(" WHERE A.AgencyCd IN (" + vmProAgencyCzSql.TrimEnd(',') + ") AND ");
                     }
                     else if (displayLicInfo && agencyCzSql != "" && vmProAgencyCzSql == "")
                     {

@@ -16,7 +16,6 @@ namespace JetStandIn
         private static readonly Regex DateLiteral = new Regex("#([^#]*)#", Options);
         private static readonly Regex DerivedTable = new Regex(@"\[\s*(SELECT\b[^\[\]]*)\]\.", Options);
         private static readonly Regex Concatenation = new Regex(@"[&+]", Options);
-        private static readonly Regex TrailingComma = new Regex(@",(\s*)\)", Options);
         private static readonly Regex KeywordCall = new Regex(@"\b(Left|Right|IsNull)\s*\(", Options);
         private static readonly Regex TextCall = new Regex(@"\bCStr\s*\(", Options);
         private static readonly Regex Select = new Regex(@"\bSELECT\b", Options);
@@ -27,13 +26,13 @@ namespace JetStandIn
 
         /// <summary>
         /// Returns the SQL in SQLite's dialect: #date# literals become 'yyyy-MM-dd'; [SELECT ...].
-        /// derived tables become (SELECT ...); &amp; and + become ||; a trailing comma before a
-        /// closing bracket goes; Left(, Right( and IsNull( call the functions registered as
-        /// JetLeft, JetRight and JetIsNull; a CStr(...) call is cast AS TEXT, so that SQLite
-        /// compares its text with a number as text, as Jet does by value; a column alias used
-        /// again later in the same SELECT list is replaced by its expression; and a plain T.Column
-        /// in a SELECT list gets AS Column, so that an ORDER BY closing a UNION finds the output
-        /// column by that name.
+        /// derived tables become (SELECT ...); &amp; and + become ||; Left(, Right( and IsNull( call
+        /// the functions registered as JetLeft, JetRight and JetIsNull; a CStr(...) call is cast AS
+        /// TEXT, so that SQLite compares its text with a number as text, as Jet does by value; a
+        /// column alias used again later in the same SELECT list is replaced by its expression; and
+        /// a plain T.Column in a SELECT list gets AS Column, so that an ORDER BY closing a UNION
+        /// finds the output column by that name. A trailing comma in an IN list is left, so it
+        /// fails as in Jet.
         /// </summary>
         public static string Translate(string sql)
         {
@@ -50,7 +49,6 @@ namespace JetStandIn
             text = DateLiteral.Replace(text, delegate(Match m) { return "'" + ParseDate(m.Groups[1].Value).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'"; });
             text = DerivedTable.Replace(text, "($1)");
             text = Concatenation.Replace(text, "||");
-            text = TrailingComma.Replace(text, "$1)");
             text = KeywordCall.Replace(text, "Jet$1(");
             text = CastTextCalls(text);
             text = RewriteSelectLists(text);
