@@ -379,6 +379,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (connection != null)
+                    connection.Close();
                 this.commonLibAccessDAL = null;
                 agencyView = null;
                 branchView = null;

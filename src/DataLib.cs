@@ -38,7 +38,7 @@ namespace Bralerio.Shared.DataAccess
 
         /// <summary>
         /// Returns an open connection for the current key. It is kept and handed out again until
-        /// the key changes.
+        /// the key changes, and opened again if a report has closed it.
         /// </summary>
         public IDbConnection GetConnection()
         {
@@ -50,6 +50,10 @@ namespace Bralerio.Shared.DataAccess
                 newConnection.Open();
                 connection = newConnection;
                 connectionKey = dataSourceKey;
+            }
+            else if (connection.State == ConnectionState.Closed)
+            {
+                connection.Open();
             }
             return connection;
         }

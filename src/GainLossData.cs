@@ -294,6 +294,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (dbCon != null)
+                    dbCon.Close();
                 strbuild = null;
                 objCommon = null;
                 objDALCommon = null;

@@ -406,6 +406,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             {
                 dataLib = null;
                 commonLib = null;
+                if (dbConn != null)
+                    dbConn.Close();
 
                 Insurer = null;
                 SaleChnl = null;

@@ -366,6 +366,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (connection != null)
+                    connection.Close();
                 // dataLib is cleared after every call, so an instance runs ProcessReportData only
                 // once.
                 dataLib = null;

@@ -400,6 +400,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (idbConnection != null)
+                    idbConnection.Close();
                 // Clears dataLib, so each instance built with a DataLib can run this method only
                 // once.
                 dataLib = null;

@@ -304,6 +304,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (dBConn != null)
+                    dBConn.Close();
                 commonLibAccessDAL = null;
 
                 viewTempPolicyHolder = null;

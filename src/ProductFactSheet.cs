@@ -326,6 +326,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (conn != null)
+                    conn.Close();
                 dataLib = null;
                 commonLib = null;
                 cashFlowRuleIDTable = null;

@@ -287,6 +287,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
+                if (connection != null)
+                    connection.Close();
                 // The finally block clears both library references, so each instance serves one
                 // ProcessReportData call. Create a new instance for every report run.
                 dataLib = null;

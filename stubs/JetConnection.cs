@@ -28,6 +28,9 @@ namespace JetStandIn
                 given.ConnectionString = value;
                 object dataSource;
                 SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder();
+                // Not pooled, so that a closed connection lets go of the file and of the databases
+                // attached to it, and an opened one starts with none attached.
+                builder.Pooling = false;
                 if (given.TryGetValue("Data Source", out dataSource))
                 {
                     builder.DataSource = (string)dataSource;

@@ -18,7 +18,10 @@ namespace MIReportData.Tests
         [Fact]
         public void LedgerListsBothSourcesTransactionsAndLatestNavs()
         {
-            DataSet data = Run(Create(Data), View("LookupID,InsuID"), View("Application,LookUpID"), View("LookUpID"), "", "");
+            DataLib dataLib = Create(Data);
+            IDbConnection connection = dataLib.GetConnection();
+
+            DataSet data = Run(dataLib, View("LookupID,InsuID"), View("Application,LookUpID"), View("LookUpID"), "", "");
 
             Assert.Equal(new[]
             {
@@ -26,6 +29,7 @@ namespace MIReportData.Tests
                 "SUN-100|1|2024-06-15|1000|20|SUN", "SUN-100|1|2025-06-15|800|25|SUN", "SUN-100|2|2024-06-15|500|40|SUN", "SUN-100|2|2025-06-15|250|42|SUN"
             }, Cells(data.Tables["REFundLedgerTable"], "PoliNumb", "FundId", "TranDate", "Units", "NAV", "InsuShorName"));
             Assert.Equal(new[] { "1|30", "2|44", "501|18" }, Cells(data.Tables["RENavHistData"], "FundID", "NAV"));
+            Assert.Equal(ConnectionState.Closed, connection.State);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.Data;
+using System.Globalization;
 using Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI;
+using Bralerio.Shared.DataAccess;
 using Xunit;
 using static MIReportData.Tests.ReportDatabase;
 
@@ -9,16 +11,29 @@ namespace MIReportData.Tests
     {
         private const string ExpiredCharge = "INSERT INTO UXPremAllocChar (ProdID, CharStarDate, CharEndDate, AlloChar) VALUES (1, '1990-01-01', '1999-12-31', 99);";
 
-        private static DataSet Run(string rows, DataView products, DataView insurers)
+        private static DataSet Run(DataLib dataLib, DataView products, DataView insurers)
         {
-            return new ProductFactSheet(Create(rows)).ProcessReportData(Parameters("BrochurePath", "brochures", "DecryptedPath", "decrypted",
+            return new ProductFactSheet(dataLib).ProcessReportData(Parameters("BrochurePath", "brochures", "DecryptedPath", "decrypted",
                 "TempProductTable", products, "TempInsurerTable", insurers));
         }
 
         [Fact]
         public void FactSheetOfTheChosenProduct()
         {
-            DataSet data = Run(Data + ExpiredCharge, View("LookUpID", 1), View("LookUpID"));
+            DataLib dataLib = Create(Data + ExpiredCharge);
+            IDbConnection connection = dataLib.GetConnection();
+            // A host with a German culture: the charge queries still write today's date as Jet reads it.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            DataSet data;
+            try
+            {
+                data = Run(dataLib, View("LookUpID", 1), View("LookUpID"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(new[] { "1|Sun Life Insurance|No|Yes|Always Same|growth.pdf" }, Cells(data.Tables["ProductData"], "ProdID", "InsuName", "JoinLifeAvai", "UnitLink", "TermPTSame", "BrocName"));
             Assert.Equal(new[] { "1|ULIP" }, Cells(data.Tables["ProductGroup"], "ProdID", "ProdGrouName"));
@@ -29,12 +44,13 @@ namespace MIReportData.Tests
             Assert.Equal(new[] { "1|60" }, Cells(data.Tables["PolicyAdminCharges"], "ProdID", "InitChar"));
             Assert.Equal(new[] { "30|1.2", "40|2.4" }, Cells(data.Tables["MortalityCharges"], "Age", "MaleChar"));
             Assert.Empty(data.Tables["CashFlowData"].Rows);
+            Assert.Equal(ConnectionState.Closed, connection.State);
         }
 
         [Fact]
         public void UserCashFlowRowsOfARuleWinOverItsDefaultRows()
         {
-            DataSet data = Run(Data, View("LookUpID", 2), View("LookUpID"));
+            DataSet data = Run(Create(Data), View("LookUpID", 2), View("LookUpID"));
 
             Assert.Equal(new[]
             {
@@ -47,8 +63,8 @@ namespace MIReportData.Tests
         [Fact]
         public void NoMatchingProductGivesAnEmptyDataSet()
         {
-            Assert.Empty(Run(Data, View("LookUpID"), View("LookUpID", 2)).Tables);
-            Assert.Empty(Run(Data, View("LookUpID", 1), View("LookUpID", 2)).Tables);
+            Assert.Empty(Run(Create(Data), View("LookUpID"), View("LookUpID", 2)).Tables);
+            Assert.Empty(Run(Create(Data), View("LookUpID", 1), View("LookUpID", 2)).Tables);
         }
     }
 }
