@@ -139,14 +139,17 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     reportJoins.Append(" INNER JOIN [" + tempDBPath + "].TempInsurer AS I ON A.InsuID = I.IDFld)");
                     calendarJoinOpen.Append("(");
                     calendarJoins.Append(" INNER JOIN [" + tempDBPath + "].TempInsurer AS TI ON I.InsuID = TI.IDFld)");
-                    for (int index = 0; index < insurerView.Count; index++)
+                    if (showLicData)
                     {
-                        if (Convert.ToInt16(insurerView[index].Row["LookUpID"].ToString()) == 0)
+                        for (int index = 0; index < insurerView.Count; index++)
                         {
-                            showLicData = true;
-                            break;
+                            if (Convert.ToInt16(insurerView[index].Row["LookUpID"].ToString()) == 0)
+                            {
+                                showLicData = true;
+                                break;
+                            }
+                            showLicData = false;
                         }
-                        showLicData = false;
                     }
                 }
                 if ((customerGroupView != null) && (customerGroupView.Count != 0))

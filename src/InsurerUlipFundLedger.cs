@@ -168,22 +168,24 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     UniqFundIDTbl = commonLib.CreateTempTable(dbConn, "[" + tmpDBpath + "].TempInsurer", Insurer, "LookUpID");
                     strbuildJoin.Append("(");
                     strbuildIN.Append(" INNER JOIN [" + tmpDBpath + "].TempInsurer as K ON I.InsuID = K.IDFld)");
-                    for (int c = 0; c < Insurer.Count; c++)
+                    if (blnShowLicIC == true)
                     {
-                        // Insurer ID 0 stands for the licensed data. This loop sets the flag
-                        // regardless of the ShowLicData parameter and overrides the branch and
-                        // sales channel checks.
-                        if (Convert.ToInt16(Insurer[c].Row["LookUpID"].ToString()) == 0)
+                        for (int c = 0; c < Insurer.Count; c++)
                         {
-                            blnShowLicIC = true;
-                            break;
-                        }
-                        else
-                        {
-                            blnShowLicIC = false;
-                        }
+                            // Insurer ID 0 stands for the licensed data. Like the branch and sales
+                            // channel checks, this loop can only keep the flag or clear it.
+                            if (Convert.ToInt16(Insurer[c].Row["LookUpID"].ToString()) == 0)
+                            {
+                                blnShowLicIC = true;
+                                break;
+                            }
+                            else
+                            {
+                                blnShowLicIC = false;
+                            }
 
 
+                        }
                     }
 
                 }
@@ -228,7 +230,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 strbuild.Append(strbuildIN);
 
 
-                if (blnShowLicIC == true && agencyCodes == "" && ulipAgencyCode != "")
+                if (agencyCodes == "" && ulipAgencyCode != "")
                 {
                     // When only VMPro agencies were chosen, the local half of the query must
                     // return nothing. If agencyCodes is also set, the next check overwrites this
@@ -404,10 +406,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             }
             finally
             {
-                dataLib = null;
-                commonLib = null;
                 if (dbConn != null)
                     dbConn.Close();
+                dataLib = null;
+                commonLib = null;
 
                 Insurer = null;
                 SaleChnl = null;

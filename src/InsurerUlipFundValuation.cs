@@ -165,19 +165,20 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     customerQyeryFromClause.Append("(");
                     customerQyeryWhereClause.Append(" INNER JOIN [" + tempPath + "].TempInsurer as A ON P.InsuID = A.IDFld)");
                                 
-                    // This check runs whether or not the flag is set, so when insurers are
-                    // selected it alone decides the flag. The flag is true exactly when one
-                    // selected LookUpID is 0. Example: insurers {0, 5} gives true and {5} gives
-                    // false, whatever the branch and channel steps decided.
-                    for (int i = 0; i < dvwinsuSlected.Count; i++)
+                    // Same rule as the branch check, with LookUpID 0: if the flag is set, insurers
+                    // {0, 5} keep it and {5} clears it.
+                    if (ConsiderNegativeUnits)
                     {
-                        if (Convert.ToInt16(dvwinsuSlected[i].Row["LookUpID"].ToString()) == 0)
+                        for (int i = 0; i < dvwinsuSlected.Count; i++)
                         {
-                            ConsiderNegativeUnits = true;
-                            break;
+                            if (Convert.ToInt16(dvwinsuSlected[i].Row["LookUpID"].ToString()) == 0)
+                            {
+                                ConsiderNegativeUnits = true;
+                                break;
+                            }
+                            else
+                                ConsiderNegativeUnits = false;
                         }
-                        else
-                            ConsiderNegativeUnits = false;
                     }
                 }
 
@@ -194,10 +195,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 customerDataQyery.Append(customerQyeryWhereClause);
                 strInsClause = "Where P.UnitLink = true ";
                 
-                // With the second source on and only VMPro agents picked, "1=0" makes the first
-                // SELECT return nothing. The result then holds only second-source policies that
-                // match those agents.
-                if (ConsiderNegativeUnits && strAgent == "" && strSatAgent != "")
+                // With only VMPro agents picked, "1=0" makes the first SELECT return nothing. The
+                // result then holds only second-source policies that match those agents, and those
+                // only with the second source on.
+                if (strAgent == "" && strSatAgent != "")
                 {
                     strInsClause += " AND 1=0";
                 }

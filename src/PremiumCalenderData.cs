@@ -217,13 +217,13 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryPremCalend.Append(" INNER JOIN UCSaleChanMast AS S ON P.SaleChanID = S.SaleChanID)");
                 queryPremCalend.Append(" INNER JOIN UCBranMast AS B ON S.BranID=B.BranID)");
                 queryPremCalend.Append(joinStmt);
-                // If only VMPro agencies were chosen while the companion data is shown, "1=0"
-                // empties this database's half, so that only companion policies appear.
+                // If only VMPro agencies were chosen, "1=0" empties this database's half, so that
+                // only companion policies appear, and those only while the companion data is shown.
                 if (agencyCzSql != "")
                 {
                     queryPremCalend.Append(" WHERE P.AgenID IN (" + agencyCzSql.TrimEnd(',') + ") AND ");
                 }
-                else if (displayLicInfo && agencyCzSql == "" && vmProAgencyCzSql != "")
+                else if (agencyCzSql == "" && vmProAgencyCzSql != "")
                 {
                     queryPremCalend.Append(" WHERE 1=0 AND ");
                 }

@@ -8,10 +8,10 @@ namespace MIReportData.Tests
 {
     public class ComprehensiveChartTests
     {
-        private static DataSet Run(string rows, DataView insurers, DataView statuses, string cashFlowDate)
+        private static DataSet Run(string rows, bool showLicData, DataView insurers, DataView statuses, string cashFlowDate)
         {
             return new ComprehensiveChart(Create(rows)).ProcessReportData(Parameters("IncludeLapsed", false, "IncludeRecord", false,
-                "ShowLicData", true, "GenerateCalendar", true, "TempAgencyTable", View("Application,LookUpID"), "TempBranchTable", View("LookUpID"),
+                "ShowLicData", showLicData, "GenerateCalendar", true, "TempAgencyTable", View("Application,LookUpID"), "TempBranchTable", View("LookUpID"),
                 "TempSaleChnlTable", View("LookUpID"), "TempInsurerTable", insurers, "TempCustomerGroupTable", View("GrouID"),
                 "TempPolicyHolderTable", View("LookUpID"), "TempPolicyStatus", statuses, "CashFlowDate", cashFlowDate));
         }
@@ -21,7 +21,7 @@ namespace MIReportData.Tests
         {
             string today = DateTime.Today.ToString("yyyy-MM-dd");
 
-            DataSet data = Run(Data + "INSERT INTO UXPoliPremSche VALUES (1, '" + today + "', 'Y', 50000);", View("LookUpID"), View("LookUpID"), "2026-01-01");
+            DataSet data = Run(Data + "INSERT INTO UXPoliPremSche VALUES (1, '" + today + "', 'Y', 50000);", true, View("LookUpID"), View("LookUpID"), "2026-01-01");
 
             Assert.Equal(new[] { "SUN-100|In Force|SUN - GROWTH|300000", "SUN-200|In Force|SUN - ENDOW|180000", "SUN-300|Lapsed|SUN - ENDOW|96000" },
                 Cells(data.Tables["outputData"], "PoliNumb", "StatusDesc", "ProdShorName", "PremPaid"));
@@ -39,14 +39,17 @@ namespace MIReportData.Tests
         [Fact]
         public void StatusesCashFlowDateAndInsurersNarrowTheChart()
         {
-            DataSet lapsed = Run(Data, View("LookUpID"), View("LookUpID", 4), "2030-01-01");
-            DataSet local = Run(Data, View("LookUpID", 1), View("LookUpID"), "2030-01-01");
+            DataSet lapsed = Run(Data, true, View("LookUpID"), View("LookUpID", 4), "2030-01-01");
+            DataSet local = Run(Data, true, View("LookUpID", 1), View("LookUpID"), "2030-01-01");
+
+            DataSet companionOff = Run(Data, false, View("LookUpID", 0), View("LookUpID"), "2030-01-01");
 
             Assert.Equal(new[] { "SUN-300" }, Cells(lapsed.Tables["outputData"], "PoliNumb"));
             Assert.Empty(lapsed.Tables["PremiumCalendarDataVMPro"].Rows);
             Assert.Equal(new[] { "SUN-100|2035-06-15", "SUN-200|2038-01-10" }, Cells(local.Tables["CashFlowData"], "PoliNumb", "CashFlowDate"));
             Assert.False(local.Tables.Contains("PremiumCalendarDataVMPro"));
             Assert.DoesNotContain("LIC", Cells(local.Tables["REFundValuationData"], "InsuShorName"));
+            Assert.False(companionOff.Tables.Contains("PremiumCalendarDataVMPro"));
         }
     }
 }

@@ -40,10 +40,12 @@ namespace MIReportData.Tests
             DataSet period = Run(dataLib, View("LookupID,InsuID", "SUN-100", 1), View("Application,LookUpID"), View("LookUpID"), "2025-01-01", "2025-12-31");
             DataSet companion = Run(new DataLib(), View("LookupID,InsuID"), View("Application,LookUpID", "VMPro", "AG8"), View("LookUpID"), "", "");
             DataSet local = Run(new DataLib(), View("LookupID,InsuID"), View("Application,LookUpID"), View("LookUpID", 1), "", "");
+            DataSet companionOfLocalInsurer = Run(new DataLib(), View("LookupID,InsuID"), View("Application,LookUpID", "VMPro", "AG8"), View("LookUpID", 1), "", "");
 
             Assert.Equal(new[] { "SUN-100|1|2025-06-15", "SUN-100|2|2025-06-15" }, Cells(period.Tables["REFundLedgerTable"], "PoliNumb", "FundId", "TranDate"));
             Assert.Equal(new[] { "900200|7001", "900200|7002" }, Cells(companion.Tables["REFundLedgerTable"], "PoliNumb", "TranID"));
             Assert.Equal(new[] { "SUN", "SUN", "SUN", "SUN" }, Cells(local.Tables["REFundLedgerTable"], "InsuShorName"));
+            Assert.Empty(companionOfLocalInsurer.Tables["REFundLedgerTable"].Rows);
         }
     }
 }

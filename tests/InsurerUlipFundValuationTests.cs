@@ -32,11 +32,13 @@ namespace MIReportData.Tests
         {
             DataLib dataLib = Create(Data);
 
-            DataSet insurerZero = Run(dataLib, false, View("GrouID"), View("LookUpID", 0), View("Application,LookUpID"));
+            DataSet insurerZero = Run(dataLib, true, View("GrouID"), View("LookUpID", 0), View("Application,LookUpID"));
+            DataSet insurerZeroWithoutCompanion = Run(new DataLib(), false, View("GrouID"), View("LookUpID", 0), View("Application,LookUpID"));
             DataSet insurerOne = Run(new DataLib(), true, View("GrouID"), View("LookUpID", 1), View("Application,LookUpID"));
             DataSet companionAgency = Run(new DataLib(), true, View("GrouID"), View("LookUpID"), View("Application,LookUpID", "VMPro", "AG8"));
 
             Assert.Equal(new[] { "900200" }, Cells(insurerZero.Tables["REFundValCustomerData"], "PoliNumb"));
+            Assert.Empty(insurerZeroWithoutCompanion.Tables["REFundValCustomerData"].Rows);
             Assert.Equal(new[] { "SUN-100" }, Cells(insurerOne.Tables["REFundValCustomerData"], "PoliNumb"));
             Assert.Equal(new[] { "900200" }, Cells(companionAgency.Tables["REFundValCustomerData"], "PoliNumb"));
         }
