@@ -160,7 +160,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     {
                         commandText = commandText + " WHERE T.TranDate Between #" + fromDate + "# AND #" + toDate + "#";
                     }
-                    commandText = commandText + " ) AS X ON A.FundID = X.FundID";
+                    commandText = commandText + " ) AS X ON A.FundID = X.FundID WHERE A.FundID NOT IN (SELECT FUNDID FROM [" + tempDBPath + "]." + newTableName + ")";
                     rowsAffected += this.dataLib.ExecuteNonQuery(CommandType.Text, commandText);
                 }
             }

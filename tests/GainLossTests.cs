@@ -37,6 +37,9 @@ namespace MIReportData.Tests
 
             Assert.Equal(new[] { "1|2025-06-15|25", "2|2024-06-15|40", "3|2025-07-01|16" }, Cells(Run(dataLib, true, true).Tables["RENavHistData"], "FundID", "NavDate", "NAV"));
             Assert.Equal(new[] { "1|2026-01-02|30", "2|2026-01-02|44" }, Cells(Run(dataLib, false, false).Tables["RENavHistData"], "FundID", "NavDate", "NAV"));
+            // Fund 3 has transactions in both sources: its NAV is written once.
+            Assert.Equal(new[] { "1|2025-06-15|25", "2|2024-06-15|40", "3|2025-07-01|16" },
+                Cells(Run(Create(Data + "INSERT INTO UXUlipTranDeta VALUES (2, 3, 100, 100, 16, 'LIC Growth');"), true, true).Tables["RENavHistData"], "FundID", "NavDate", "NAV"));
         }
 
         [Fact]
