@@ -366,7 +366,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query.Append("Select outTable.*  FROM ( Select H.FundID, H.NavDate, H.NAV FROM (( ");
                 query.Append("SELECT UXNAVHist.FundID, Max(UXNAVHist.NavDate) AS MaxOfNavDate FROM UXNAVHist ");
                 query.Append("WHERE (UXNAVHist.NavDate <= Date()) GROUP BY UXNAVHist.FundID) AS innTable ");
-                query.Append("INNER JOIN UXNAVHist AS H  on H.FundID = innTable.FundID and H.NavDate  = innTable.MaxOfNavDate)) AS outTable ");
+                query.Append("INNER JOIN UXNAVHist AS H  on H.FundID = innTable.FundID and H.NavDate  = innTable.MaxOfNavDate)");
+                query.Append(" INNER JOIN [" + tempDBPath + "].TempFundIdTable AS C ON  H.FundID = C.IDFld) AS outTable ");
                 navHistoryTable = this.datalib.GetDataTable(connection, query.ToString(), "RENavHistData");
                 dataSet.Tables.Add(navHistoryTable);
                 DataTable memberGroupTable = this.datalib.GetDataTable(connection, "SELECT DISTINCT D.MembID, M.GrouID, M.GrouCode FROM UCGrouDeta D INNER JOIN UCGrouMast M ON D.GrouId = M.GrouId", "MembGrouMapp");

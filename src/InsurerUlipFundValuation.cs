@@ -296,6 +296,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 customerDataQyery.Length = 0;
                 customerQyeryFromClause.Length = 0;
                 customerQyeryWhereClause.Length = 0;
+                customerQyeryWhereClause.Append(" INNER JOIN [" + tempPath + "].TempPolicyTable as C ON P.PoliKey = C.PoliKey AND P.InsuId = C.InsuID )");
 
                 // Without transactions there are no funds to price, so the fund id and NAV queries
                 // are skipped.
@@ -305,7 +306,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     customerDataQyery.Append("Select Distinct (FundID),Insurer from (");
                     customerDataQyery.Append("SELECT D.FundId as FundID,P.InsuId As Insurer  ");
                     customerDataQyery.Append(" FROM ((UXUlipTran AS T INNER JOIN UXUlipTranDeta AS D ON T.TranID = D.TranID )");
-                    customerDataQyery.Append(" INNER JOIN UXPolicy AS P ON T.PoliKey = P.PoliKey))");
+                    customerDataQyery.Append(" INNER JOIN UXPolicy AS P ON T.PoliKey = P.PoliKey)");
                     customerDataQyery.Append(customerQyeryWhereClause);
 
 
@@ -318,7 +319,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         // the transaction query.
                         customerDataQyery.Append(" FROM (((ULUlipStat AS T INNER JOIN ULUlipTran AS D ON T.PolicyNo = D.PolicyNo ) ");
                         customerDataQyery.Append(" INNER JOIN UXFundMast MI ON MI.VMProFundId=D.FundID)");
-                        customerDataQyery.Append(" INNER JOIN vwLicPolicyDetails AS P ON T.PolicyNo = P.PoliNumb))");
+                        customerDataQyery.Append(" INNER JOIN vwLicPolicyDetails AS P ON T.PolicyNo = P.PoliNumb)");
                         customerDataQyery.Append(customerQyeryWhereClause);
                     }
 
