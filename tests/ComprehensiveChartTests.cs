@@ -41,7 +41,6 @@ namespace MIReportData.Tests
         {
             DataSet lapsed = Run(Data, true, View("LookUpID"), View("LookUpID", 4), "2030-01-01");
             DataSet local = Run(Data, true, View("LookUpID", 1), View("LookUpID"), "2030-01-01");
-
             DataSet companionOff = Run(Data, false, View("LookUpID", 0), View("LookUpID"), "2030-01-01");
 
             Assert.Equal(new[] { "SUN-300" }, Cells(lapsed.Tables["outputData"], "PoliNumb"));
