@@ -39,10 +39,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             DataView Policy = null, Agency = null, Branch = null, SaleChnl = null, Insurer = null, Customer = null;
             IDbConnection dbConn = null;
 
-            string UniqFundIDTbl = "";
+            string insurerTmpTable = "";
             string customerTmpTable = "";
             string policynotable = "";
-            string strcontion = "";
+            string strCondition = "";
             string agencyCodes = "";
             string ulipAgencyCode = "";
             Boolean blnShowLicIC = false;
@@ -165,7 +165,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if ((Insurer != null) && Insurer.Count != 0)
                 {
 
-                    UniqFundIDTbl = commonLib.CreateTempTable(dbConn, "[" + tmpDBpath + "].TempInsurer", Insurer, "LookUpID");
+                    insurerTmpTable = commonLib.CreateTempTable(dbConn, "[" + tmpDBpath + "].TempInsurer", Insurer, "LookUpID");
                     strbuildJoin.Append("(");
                     strbuildIN.Append(" INNER JOIN [" + tmpDBpath + "].TempInsurer as K ON I.InsuID = K.IDFld)");
                     if (blnShowLicIC == true)
@@ -235,29 +235,29 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     // When only VMPro agencies were chosen, the local half of the query must
                     // return nothing. If agencyCodes is also set, the next check overwrites this
                     // condition.
-                    strcontion = " Where 1=0";
+                    strCondition = " Where 1=0";
                 }
                 if (agencyCodes != "")
                 {
-                    strcontion = " Where P.AgenID IN (" + agencyCodes.TrimEnd(',') + ")";
+                    strCondition = " Where P.AgenID IN (" + agencyCodes.TrimEnd(',') + ")";
                 }
                 if (fromDate != "" && toDate != "")
                 {
-                    if (strcontion != "")
+                    if (strCondition != "")
                     {
-                        strcontion = strcontion + " AND (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
+                        strCondition = strCondition + " AND (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
                     }
                     else
                     {
-                        strcontion = " Where (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
+                        strCondition = " Where (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
                     }
                 }
-                strbuild.Append(strcontion);
+                strbuild.Append(strCondition);
                 //--------------------License coding starts here--------------//   
                 if (blnShowLicIC == true)
                 {
                     //for selecting only vm pro agency 
-                    strcontion = "";
+                    strCondition = "";
                     // The licensed half runs when VMPro agencies were chosen or when no agency
                     // filter exists. Only the customer and policy filters apply to it; branch,
                     // sales channel and insurer do not.
@@ -297,17 +297,17 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                             strbuild.Append(" WHERE P.AgencyCd IN (" + ulipAgencyCode.TrimEnd(',') + ")");
                             if (fromDate != "" && toDate != "")
                             {
-                                strcontion = " AND (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
+                                strCondition = " AND (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
                             }
                         }
                         else
                         {
                             if (fromDate != "" && toDate != "")
                             {
-                                strcontion = " WHERE (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
+                                strCondition = " WHERE (T.TranDate >= #" + fromDate + "# and T.TranDate <= #" + toDate + "# )";
                             }
                         }
-                        strbuild.Append(strcontion);
+                        strbuild.Append(strCondition);
                     }
                 }
                 //-------------------License coding ends here---------------//
