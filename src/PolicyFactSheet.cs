@@ -56,18 +56,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             string empIDs = "";
             string tempDBPath;
             string whereClause = "";
-            string queryString, BranIDtempTableType, SaleChanIDtempTableType, DepartIDtempTableType, TeamIDtempTableType, InsuIDtempTableType;
+            string queryString, branchTempTable, salesChannelTempTable, policyTempTable, customerTempTable, insurerTempTable, fundTempTable;
             DataTable allModesData, custOffiAddrTeleTable, custResiAddrTeleTable, policyData, addiInfoData, riderData,cashFlowData;
             DataTable annuityData,premDepoData, UlipTransData;
 
             StringBuilder tempStrBuild = new StringBuilder();
-            StringBuilder REJoinsNavHistStrBuild = new StringBuilder();
+            StringBuilder joinOpen = new StringBuilder();
             StringBuilder joinClause = new StringBuilder();
-            StringBuilder joinuxpolstrbuild = new StringBuilder();
+            StringBuilder customerJoinClause = new StringBuilder();
 
             DataView tblAgency = null;
             DataView tblBranchTemp = null;
-            DataView tblSaaleChannel = null;
+            DataView tblSalesChannel = null;
             DataView tblInsurerTemp = null;
             DataView tblPolicy = null;
             DataView tblLICPolicy = null;
@@ -84,7 +84,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // Get the filter tables from the process parameters
                 tblAgency = (DataView)processParameters.Item("TempAgencyTable").Value;
                 tblBranchTemp = (DataView)processParameters.Item("TempBranchTable").Value;
-                tblSaaleChannel = (DataView)processParameters.Item("TempSaleChnlTable").Value;
+                tblSalesChannel = (DataView)processParameters.Item("TempSaleChnlTable").Value;
                 tblInsurerTemp = (DataView)processParameters.Item("TempInsurerTable").Value;
                 tblPolicy = (DataView)processParameters.Item("TempPolicyTable").Value;
                 tblGroupTemp = (DataView)processParameters.Item("TempGroupTable").Value;
@@ -112,23 +112,23 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 if ((tblBranchTemp != null) && (tblBranchTemp.Count != 0))
                 {
-                    BranIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempSaleChnlBranch", tblBranchTemp, "LookUpID");
+                    branchTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempSaleChnlBranch", tblBranchTemp, "LookUpID");
                     // Each optional filter adds one "(" here and one matching ")" at the end of
                     // its join text, so Access's nested INNER JOIN syntax stays balanced; the two
                     // builders must grow together.
-                    REJoinsNavHistStrBuild.Append("(");
+                    joinOpen.Append("(");
                     joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempSaleChnlBranch as TB ON B.BranID = TB.IDFld)");
                 }
-                if ((tblSaaleChannel != null) && (tblSaaleChannel.Count != 0))
+                if ((tblSalesChannel != null) && (tblSalesChannel.Count != 0))
                 {
-                    SaleChanIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempSalesChannel", tblSaaleChannel, "LookUpID");
-                    REJoinsNavHistStrBuild.Append("(");
+                    salesChannelTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempSalesChannel", tblSalesChannel, "LookUpID");
+                    joinOpen.Append("(");
                     joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempSalesChannel as TS ON S.SaleChanID = TS.IDFld)");
                 }
                 if (tblInsurerTemp != null && tblInsurerTemp.Count > 0)
                 {
-                    InsuIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempInsurer", tblInsurerTemp, "LookupId");
-                    REJoinsNavHistStrBuild.Append("(");
+                    insurerTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempInsurer", tblInsurerTemp, "LookupId");
+                    joinOpen.Append("(");
                     joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempInsurer TI ON P.InsuId = TI.IDFld)");
                 }
 
@@ -136,21 +136,21 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 DataTable dataTableTempCustomerTable = commonLib.GetGroupMembersTable(tblGroupTemp, tblCustomerTemp);
                 if (dataTableTempCustomerTable != null && dataTableTempCustomerTable.Rows.Count > 0)
                 {
-                    TeamIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempCustomer", dataTableTempCustomerTable, "MembId");
-                    REJoinsNavHistStrBuild.Append("(");
+                    customerTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempCustomer", dataTableTempCustomerTable, "MembId");
+                    joinOpen.Append("(");
                     joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempCustomer TC ON P.MembId = TC.IDFld)");
                     // Only the customer filter joins to the address and phone queries, where the
                     // group detail alias is A. That is why those queries aren't cut down by
                     // branch, channel, insurer or policy.
-                    joinuxpolstrbuild.Append(" INNER JOIN [" + tempDBPath + "].TempCustomer TC ON A.MembId = TC.IDFld)");
+                    customerJoinClause.Append(" INNER JOIN [" + tempDBPath + "].TempCustomer TC ON A.MembId = TC.IDFld)");
                 }
                 #endregion
 
                 if (tblPolicy != null && tblPolicy.Count > 0)
                 {
                     string[] cols = { "PolicyNo", "InsuId" };
-                    DepartIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempPolicyTable", tblPolicy, cols);
-                    REJoinsNavHistStrBuild.Append("(");
+                    policyTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempPolicyTable", tblPolicy, cols);
+                    joinOpen.Append("(");
                     joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempPolicyTable TP ON (P.PoliNumb = TP.[PolicyNo] AND P.InsuId=TP.[InsuId]))");
                 }
                 else
@@ -158,10 +158,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     // With filters but no policy list, a count is run first; if no policy matches,
                     // " WHERE 1=0 " is set so every later query returns an empty table with its
                     // columns intact.
-                    if (REJoinsNavHistStrBuild.Length > 0 && joinClause.Length > 0)
+                    if (joinOpen.Length > 0 && joinClause.Length > 0)
                     {
                         tempStrBuild.Length = 0;
-                        tempStrBuild.Append("SELECT COUNT(P.PoliKey) FROM ((" + REJoinsNavHistStrBuild + "UXPolicy P");
+                        tempStrBuild.Append("SELECT COUNT(P.PoliKey) FROM ((" + joinOpen + "UXPolicy P");
                         tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                         tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)" + joinClause);
                         int count = Convert.ToInt32(dataLib.ExecuteScalar(CommandType.Text, tempStrBuild.ToString()));
@@ -193,14 +193,14 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 #region Data Result of Customer Offical Address and Telephone
                 tempStrBuild.Length = 0;
-                queryString = BuildCustOffiAddrTeleQry(joinuxpolstrbuild.ToString(), tempDBPath);
+                queryString = BuildCustOffiAddrTeleQry(customerJoinClause.ToString(), tempDBPath);
                 custOffiAddrTeleTable = dataLib.GetDataTable(idbConnection, queryString, "CustOffiAddrTeleTable");
                 MIReportData.Tables.Add(custOffiAddrTeleTable);
                 #endregion
 
                 #region Data Result of Customer Resi Address and Telephone
                 tempStrBuild.Length = 0;
-                queryString = BuildCustResiAddrTeleQry(joinuxpolstrbuild.ToString(), tempDBPath);
+                queryString = BuildCustResiAddrTeleQry(customerJoinClause.ToString(), tempDBPath);
                 custResiAddrTeleTable = dataLib.GetDataTable(idbConnection, queryString, "CustResiAddrTeleTable");
                 MIReportData.Tables.Add(custResiAddrTeleTable);
                 #endregion
@@ -218,7 +218,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 tempStrBuild.Append(" ' ' AS NomiRelation, ' ' AS Type, ' ' AS PremMode, ' ' AS PolicyStatus, ' ' AS RiderPrem, ");
                 tempStrBuild.Append(" S.ChanShorName,B.BranName, P.CompDate, ' ' as OffiTelePhone,' ' as ResiTelePhone, G.HeadMembID, ");
                 tempStrBuild.Append(" IB.BranFullName,IB.Address1 As BranAddr1,IB.Address2 AS BranAddr2,IB.Address3 AS BranAddr3,IB.Address4 AS BranAddr4,IB.City AS BranCity,IB.TeleNums AS BranTele,IB.EmailID AS BranEmailID");
-                tempStrBuild.Append(" FROM (((((" + REJoinsNavHistStrBuild + "vwPolicyDetails AS P");
+                tempStrBuild.Append(" FROM (((((" + joinOpen + "vwPolicyDetails AS P");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast AS S ON P.SaleChanID = S.SaleChanID)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast AS B ON B.BranID = S.BranID)");
                 tempStrBuild.Append(" INNER JOIN UXAgenMast AS A ON P.AgenID = A.AgenID)");
@@ -241,7 +241,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 #region Data Result of AddiInfo
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append("SELECT A.PoliAddiInfoID, P.PoliKey, A.RowID, A.ColuValu, A.ColuName ");
-                tempStrBuild.Append("FROM (((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append("FROM (((" + joinOpen);
                 tempStrBuild.Append("UXPolicy P INNER JOIN UXPoliAddiInfo A ON P.PoliKey=A.PoliKey) ");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)");
@@ -254,7 +254,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 #region Data Result of Rider
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append(" SELECT P.PoliKey,P.PoliNumb,P.InsuId, R.RideName, A.RideCommDate, A.RideSum, A.RidePrem, A.RideTerm,");
-                tempStrBuild.Append(" A.RidePremTerm, A.RideExpiDate FROM ((((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" A.RidePremTerm, A.RideExpiDate FROM ((((" + joinOpen);
                 tempStrBuild.Append("UXPolicy P INNER JOIN UXPoliRideInfo A ON P.PoliKey=A.PoliKey)");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)");
@@ -270,7 +270,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // Guaranteed ('G') and other cash flow amounts go into separate columns, and the
                 // column that doesn't apply stays null.
                 tempStrBuild.Append(" IIf(C.CashFlowType='G',C.CashFlowAmou,null) AS GuaAmount,IIf(C.CashFlowType<>'G',C.CashFlowAmou,null) AS NonGuaAmount ");
-                tempStrBuild.Append(" FROM (((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" FROM (((" + joinOpen);
                 tempStrBuild.Append("UXPoliCashFlow AS C INNER JOIN vwPolicyDetails AS P ON C.PoliKey = P.PoliKey)");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)");
@@ -283,7 +283,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 #region Data Result of Annuity
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append(" SELECT P.PoliKey,P.PoliNumb,P.InsuId, A.AnnuStarDate, A.AnnuAmou, A.CommAmou, A.AnnuMode,");
-                tempStrBuild.Append(" A.MiniAnnuEndDate, ' ' AS Mode,A.Remarks FROM (((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" A.MiniAnnuEndDate, ' ' AS Mode,A.Remarks FROM (((" + joinOpen);
                 tempStrBuild.Append("UXPolicy P INNER JOIN UXPoliAnnuInfo A ON P.PoliKey=A.PoliKey)");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)");
@@ -297,7 +297,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append(" SELECT D.PoliKey,P.PoliNumb,P.InsuId, D.DueFrom AS DueDate, D.DateOfPaym, D.NumbOfPrem, D.Premium,");
                 tempStrBuild.Append(" D.LateFees, D.TotaAmou, SX.Description AS PayMode, D.CheqNumb, D.TranNumb");
-                tempStrBuild.Append(" FROM ((((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" FROM ((((" + joinOpen);
                 tempStrBuild.Append("UXPremDepo AS D INNER JOIN UXPolicy AS P ON D.PoliKey=P.PoliKey)");
                 // ModeofPaym is cast with cStr so it can be compared with CombID. Deposits whose
                 // mode has no "Payment Modes" entry are dropped by the inner join.
@@ -321,7 +321,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 #region Data Result of Ulip Transaction Details
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append("SELECT T.TranID, T.TranDate, '' AS TranType, T.TranTypeId, F.FundShorName, TD.NAV, TD.Units,");
-                tempStrBuild.Append(" T.Remarks,P.InsuId,P.PoliNumb, P.PoliKey, F.FundName FROM ((((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" T.Remarks,P.InsuId,P.PoliNumb, P.PoliKey, F.FundName FROM ((((" + joinOpen);
                 tempStrBuild.Append("UXPolicy P INNER JOIN UXUlipTran T ON P.PoliKey=T.PoliKey)");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
                 tempStrBuild.Append(" INNER JOIN UCBranMast B ON B.BranId=S.BranId)");
@@ -334,7 +334,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 #region Data Result of Unique FundId
                 tempStrBuild.Length = 0;
                 tempStrBuild.Append("Select Distinct (FundID) from (SELECT D.FundId as FundID ");
-                tempStrBuild.Append(" FROM ((((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append(" FROM ((((" + joinOpen);
                 tempStrBuild.Append("UXPolicy P INNER JOIN UXUlipTran T ON P.PoliKey=T.PoliKey)");
                 tempStrBuild.Append("INNER JOIN UXUlipTranDeta AS D ON T.TranID = D.TranID ) ");
                 tempStrBuild.Append(" INNER JOIN UCSaleChanMast S ON S.SaleChanId=P.SaleChanId)");
@@ -355,7 +355,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // can store decimal balances in them later.
                 tempStrBuild.Append("T.TranID, D.NAV, D.Units, D.CBUnits, P.InsuShorName, P.InsuID, 0.1 AS Opening, 0.1 AS Debits, ");
                 tempStrBuild.Append("0.1 AS Credits, '' AS Description, F.FundName FROM ");
-                tempStrBuild.Append("(((((" + REJoinsNavHistStrBuild);
+                tempStrBuild.Append("(((((" + joinOpen);
                 tempStrBuild.Append("UXUlipTran AS T INNER JOIN UXUlipTranDeta AS D ON T.TranID = D.TranID)");
                 tempStrBuild.Append(" INNER JOIN UXFundMast AS F ON D.FundId = F.FundID)");
                 tempStrBuild.Append(" INNER JOIN vwPolicyDetails AS P ON T.PoliKey = P.PoliKey)");
@@ -373,7 +373,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 joinClause.Length = 0;
                 // Builds the fund temp table from fundUnique's rows. If no fund was selected, the
                 // inner join then yields no NAV rows.
-                InsuIDtempTableType = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempFundIdTable", fundUnique.DefaultView, "FundID");
+                fundTempTable = commonLib.CreateTempTable(idbConnection, "[" + tempDBPath + "].TempFundIdTable", fundUnique.DefaultView, "FundID");
                 joinClause.Append(" INNER JOIN [" + tempDBPath + "].TempFundIdTable as C ON outTable.FundID = C.IDFld ");
 
                 tempStrBuild.Append("Select outTable.*  from (  ");
@@ -409,7 +409,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 tblInsurerTemp = null;
                 tblAgency = null;
                 tblBranchTemp = null;
-                tblSaaleChannel = null;
+                tblSalesChannel = null;
                 tblPolicy = null;
                 tblLICPolicy = null;
                 tblCustomerTemp = null;
