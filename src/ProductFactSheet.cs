@@ -57,12 +57,12 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
         public DataSet ProcessReportData(ProcessParameters processParameters)
         {
             DataSet factSheetDataSet;
-            DataView productView = new DataView();
+            DataView insurerView = new DataView();
             IDbConnection conn = null;
             string tempDB;
             string prodTempTable = "";
-            string noOfSteps = "";
-            string endingInfo = "";
+            string joinOpen = "";
+            string productJoin = "";
             DataTable factSheetInfo;
             DataTable producGrouInfo, premiumModesInfo, productAddlnInfo, riderInfo, fundInfo, premiumAllocationChargeTable;
             DataTable policyAdminChargeTable, mortalityChargeTable, cashFlowRuleIDTable, cashFlowTable = null, userCashFlowTable;
@@ -77,8 +77,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // A missing BrochurePath or DecryptedPath parameter throws a
                 // NullReferenceException on ToString here, which the SystemException handler
                 // wraps.
-                brochurePath = ((object)processParameters.Item("BrochurePath").Value).ToString();
-                decryptedPath = ((object)processParameters.Item("DecryptedPath").Value).ToString();
+                brochurePath = processParameters.Item("BrochurePath").Value.ToString();
+                decryptedPath = processParameters.Item("DecryptedPath").Value.ToString();
                 DataView dvProds = (DataView)processParameters.Item("TempProductTable").Value;
                 if (dvProds.Count > 0)
                 {
@@ -86,23 +86,23 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     // empty view just skips the product filter.
                     prodTempTable = commonLib.CreateTempTable(conn, "[" + tempDB + "].TempProductTable", dvProds, "LookUpID");
                 }
-                productView = (DataView)processParameters.Item("TempInsurerTable").Value;
-                if (productView.Count > 0)
+                insurerView = (DataView)processParameters.Item("TempInsurerTable").Value;
+                if (insurerView.Count > 0)
                 {
-                    prodTempTable = commonLib.CreateTempTable(conn, "[" + tempDB + "].TempInsurerTable", productView, "LookUpID");
+                    prodTempTable = commonLib.CreateTempTable(conn, "[" + tempDB + "].TempInsurerTable", insurerView, "LookUpID");
                 }
               
                 queryFactSheet.Length = 0;
 
                 // Bracket rule: the "(" opened here is closed by the insurer join when it exists,
-                // otherwise by line 379. A product-only filter therefore puts its join outside the
-                // brackets.
+                // otherwise by the " )" appended below. A product-only filter therefore puts its
+                // join outside the brackets.
                 queryFactSheet.Append("SELECT P.ProdID as LookUpID  FROM (UXProdMast AS P ");
-                if (productView.Count > 0)
+                if (insurerView.Count > 0)
                     queryFactSheet.Append(" INNER JOIN [" + tempDB + "].TempInsurerTable as C ON P.InsuID = C.IDFld ) ");
                 if (dvProds.Count > 0)
                     queryFactSheet.Append(" INNER JOIN [" + tempDB + "].TempProductTable as B ON P.ProdID = B.IDFld ");
-                if (!(productView.Count > 0)) queryFactSheet.Append(" )");
+                if (!(insurerView.Count > 0)) queryFactSheet.Append(" )");
 
                 // This resolves the combined insurer and product filter into a plain list of
                 // product ids. TempProductTable is then rebuilt from that list, so every later
@@ -112,18 +112,18 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 if (dvProds.Count > 0)
                 {
                     prodTempTable = commonLib.CreateTempTable(conn, "[" + tempDB + "].TempProductTable", dvProds, "LookUpID");
-                    noOfSteps = "(";
-                    // endingInfo is appended to every later query. Until this line runs it stays
+                    joinOpen = "(";
+                    // productJoin is appended to every later query. Until this line runs it stays
                     // empty, and the queries would then return all products.
-                    endingInfo = " INNER JOIN [" + tempDB + "].TempProductTable as C ON P.ProdID = C.IDFld ";
+                    productJoin = " INNER JOIN [" + tempDB + "].TempProductTable as C ON P.ProdID = C.IDFld ";
                 }            
 
                 factSheetDataSet = new DataSet("FactSheetDataSet");
                 // Together with the next line, this returns an empty DataSet whenever no product
                 // id was resolved. Because of that, every query below always carries the product
                 // join.
-                if (productView.Count > 0 && dvProds.Count == 0) return factSheetDataSet;
-                if (productView.Count == 0 && dvProds.Count == 0) return factSheetDataSet;
+                if (insurerView.Count > 0 && dvProds.Count == 0) return factSheetDataSet;
+                if (insurerView.Count == 0 && dvProds.Count == 0) return factSheetDataSet;
 
                 //The Product Information
                 queryFactSheet.Length = 0;
@@ -139,7 +139,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append(" FROM (((UXInsuMast AS I INNER JOIN UXProdMast AS P ON I.InsuID = P.InsuID)");
                 queryFactSheet.Append(" LEFT JOIN UXProdFeat F On P.ProdID =F.ProdID)"); 
                 queryFactSheet.Append(" LEFT JOIN UXProdBrocMast PB On P.ProdID = PB.ProdID)");                
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 factSheetInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "ProductData");
                 factSheetDataSet.Tables.Add(factSheetInfo);
                                 
@@ -147,7 +147,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Length = 0;
                 queryFactSheet.Append("SELECT P.ProdID, G.ProdGrouName ");
                 queryFactSheet.Append("FROM (SXProdGrouMast G INNER JOIN UXProdGrouNameMapp P ON G.ProdGrouID = P.ProdGrouID)");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 producGrouInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "ProductGroup");
                 factSheetDataSet.Tables.Add(producGrouInfo);
 
@@ -163,7 +163,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // ... ]. form is Jet's bracketed derived-table syntax.
                 queryFactSheet.Append("LEFT JOIN [SELECT * FROM UXFundManaChar WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# ");
                 queryFactSheet.Append("BETWEEN CharStarDate AND CharEndDate]. AS M ON (P.FundID = M.FundID AND P.ProdID = M.ProdID))");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 fundInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "FundData");
                 factSheetDataSet.Tables.Add(fundInfo);
 
@@ -176,7 +176,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 // Mode codes are turned into display text through the 'Premium Modes' combo list.
                 // The ORDER BY on Sequence keeps the modes in list order for each product.
                 queryFactSheet.Append(" WHERE B.CombDesc = 'Premium Modes']. AS M INNER JOIN UXProdPremLimi AS P ON M.BounColuText = P.Mode)");
-                queryFactSheet.Append(endingInfo );
+                queryFactSheet.Append(productJoin );
                 queryFactSheet.Append(" ORDER BY P.ProdId,M.Sequence");
                 premiumModesInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "PremModesData");
                 factSheetDataSet.Tables.Add(premiumModesInfo);                
@@ -185,7 +185,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Length = 0;
                 queryFactSheet.Append("SELECT P.AddiInfoID, P.ProdID, P.ColuName, P.DataType, P.MaxValu ");
                 queryFactSheet.Append("FROM UXProdAddiInfo P");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 productAddlnInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "ProdAddiInfoData");
                 factSheetDataSet.Tables.Add(productAddlnInfo);
 
@@ -193,7 +193,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Length = 0;
                 queryFactSheet.Append("SELECT P.ProdID, P.RideID, R.RideShorName, R.RideName ");
                 queryFactSheet.Append("FROM (UXRideMast AS R INNER JOIN UXProdRideMapp AS P ON R.RideID = P.RideID)");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 riderInfo = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "RiderData");
                 factSheetDataSet.Tables.Add(riderInfo);
 
@@ -205,7 +205,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append("PoliYearFrom,PoliYearTo,P.Mode,P.PaymMode,AlloChar,Unit ");
                 queryFactSheet.Append("FROM ((UXPremAllocChar P INNER JOIN UXProdMast PR ON P.ProdID = PR.ProdID)");
                 queryFactSheet.Append("INNER JOIN UXInsuMast I ON PR.InsuID = I.InsuID) ");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 // Only the allocation charge rows that are in force today are kept. The policy
                 // admin and mortality charge queries below use the same date filter.
                 queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
@@ -218,7 +218,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append("InitCharFromMont,InitCharToMont,InitChar,InitCharUnit,IncrMode,IncrRate,IncrUnit,NotExceTo ");
                 queryFactSheet.Append("FROM ((UXPoliAdmiChar As P INNER JOIN UXProdMast AS PR ON P.ProdID = PR.ProdID)");
                 queryFactSheet.Append("INNER JOIN UXInsuMast I ON PR.InsuID = I.InsuID) ");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 queryFactSheet.Append(" WHERE #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
                 policyAdminChargeTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "PolicyAdminCharges");
                 factSheetDataSet.Tables.Add(policyAdminChargeTable);
@@ -229,7 +229,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 queryFactSheet.Append("SumAtRisk,Unit ");
                 queryFactSheet.Append("FROM ((UXMortChar P INNER JOIN UXProdMast PR ON P.ProdID = PR.ProdID)");
                 queryFactSheet.Append("INNER JOIN UXInsuMast I ON PR.InsuID = I.InsuID) ");
-                queryFactSheet.Append(endingInfo);
+                queryFactSheet.Append(productJoin);
                 // Only mortality rows whose Remark is 'A' are kept.
                 queryFactSheet.Append(" WHERE P.Remark = 'A'");
                 queryFactSheet.Append(" AND #" + System.DateTime.Today.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "# BETWEEN P.CharStarDate AND P.CharEndDate");
@@ -240,7 +240,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
 
                 queryFactSheet.Length = 0;
                 queryFactSheet.Append("SELECT P.CashFlowRuleId, P.CashFlowRuleName, P.ProdId ");
-                queryFactSheet.Append("FROM SXProdCashFlowMast P " + endingInfo);
+                queryFactSheet.Append("FROM SXProdCashFlowMast P " + productJoin);
                 cashFlowRuleIDTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "CashFlowRuleID");
 
                 // This builds the table schema once. Rows are imported into it from both sources,
@@ -272,7 +272,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     queryFactSheet.Append(" P.AmouReceFromYear, P.AmouReceFromYearOf, CStr(P.AmouReceUptoYear) AS AmouReceUptoYear, P.AmouReceUptoYearOf,");
                     queryFactSheet.Append(" P.FromTerm, P.ToTerm, P.AmtExpePer, P.ProdID, P.Source");
                     queryFactSheet.Append(" FROM (SXProdCashFlowMast S INNER JOIN UXProdCashFlowUser P ON S.CashFlowRuleId=P.CashFlowRuleId)");                    
-                    queryFactSheet.Append(endingInfo);
+                    queryFactSheet.Append(productJoin);
                     queryFactSheet.Append(" WHERE S.CashFlowRuleId = " + dr["CashFlowRuleId"]?.ToString());
 
                     userCashFlowTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "UserCashFlowData");
@@ -303,7 +303,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                         queryFactSheet.Append(" P.AmouReceFromYear, P.AmouReceFromYearOf, CStr(P.AmouReceUptoYear) AS AmouReceUptoYear, P.AmouReceUptoYearOf,");
                         queryFactSheet.Append(" P.FromTerm, P.ToTerm, P.AmtExpePer, P.ProdID, P.Source");
                         queryFactSheet.Append(" FROM (SXProdCashFlowMast S INNER JOIN UXProdCashFlowMast P ON S.CashFlowRuleId=P.CashFlowRuleId)");
-                        queryFactSheet.Append(endingInfo);
+                        queryFactSheet.Append(productJoin);
                         queryFactSheet.Append(" WHERE S.CashFlowRuleId = " + dr["CashFlowRuleId"]?.ToString());
                         userCashFlowTable = dataLib.GetDataTable(conn, queryFactSheet.ToString(), "DWTCashFlowData");
                         //copy DWT CashFlow
