@@ -50,10 +50,10 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
             System.Data.DataSet reportDataSet;
             IDbConnection connection = null;
             string tempDataBasePath;
-            string selectedProductIDsFilter = "";
+            string joinOpen = "";
             string sqlJoinExpression = "";
             string filter;
-            DataTable productTable, featureTable, riderAvaiTable, fundTable, premTable, benTable, poliTable, boundaryTable, otherBenefitTable, otherTermsTable;
+            DataTable productTable, featureTable, riderAvaiTable, fundTable, premTable, benTable, poliTable, boundaryTable, otherBenefitTable, otherChargesTable;
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             try
             {
@@ -91,7 +91,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     // joins against the same set of ProdIDs, including the all-products case.
                     filter = commonLib.CreateTempTable(connection, "[" + tempDataBasePath + "].TempProductTable", tempProductTable, "LookUpID");
 
-                    selectedProductIDsFilter = "(";
+                    joinOpen = "(";
                     
                     // This join is appended to each section's FROM clause to limit it to the
                     // selected products. Alias C avoids clashing with the P, F, H, G, I, L, PB, U
@@ -232,8 +232,8 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 builder.Append("SELECT P.ProdID, U.GuarChar, U.SurrChar, U.MiscChar ");
                 builder.Append("FROM (UXProdMast P LEFT JOIN UXProdFeatULIP U ON P.ProdID = U.ProdID) ");
                 builder.Append(sqlJoinExpression);
-                otherTermsTable = dataLib.GetDataTable(connection, builder.ToString(), "OtherCharges");
-                reportDataSet.Tables.Add(otherTermsTable);
+                otherChargesTable = dataLib.GetDataTable(connection, builder.ToString(), "OtherCharges");
+                reportDataSet.Tables.Add(otherChargesTable);
                 #endregion
 
                 #region 9. Benefit Data
