@@ -243,7 +243,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query.Append("A.StatusDesc,A.FUPDate,A.TotalPremPaid AS PremPaid, A.VestBonu, A.SurrValu, A.RiskCove, A.LoanAvai,");
                 query.Append("A.PurcPric,A.AnnuStarDate,A.MiniAnnuEndDate,A.AnnuMode,A.AnnuAmou,A.AnnuRemarks,");
                 query.Append("A.CommAmou,A.RemiDate,A.ProdTypeCode,A.UnitLink,A.HeadDefaLandLine,A.ProdID");
-                query.Append(" FROM " + ((reportJoinOpen == null) ? null : reportJoinOpen.ToString()) + " ((vwPolicyDetailsComprehensive AS A ");
+                query.Append(" FROM " + reportJoinOpen + " ((vwPolicyDetailsComprehensive AS A ");
                 query.Append("INNER JOIN UCSaleChanMast AS S ON A.SaleChanID = S.SaleChanID) ");
                 query.Append("INNER JOIN UCBranMast AS SB ON S.BranID= SB.BranID)");
                 query.Append(reportJoins);
@@ -258,7 +258,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query = new StringBuilder();
                 query.Append("SELECT B.CashFlowDate, A.MembName AS ShorName, A.MembBirtDate AS BirtDate,datediff('YYYY',A.MembBirtDate,B.CashFlowDate) AS Age,");
                 query.Append("A.Groucode, A.PoliKey, A.PoliNumb, IIf(B.CashFlowType='G',B.CashFlowAmou,null) AS Guaranted,IIf(B.CashFlowType<>'G',B.CashFlowAmou,null) AS NonGuaranted, B.CashFlowAmou,B.CashFlowType, B.CashFlowDesc ,A.InsuShorName ");
-                query.Append(" FROM " + ((reportJoinOpen == null) ? null : reportJoinOpen.ToString()) + "(((vwPolicyDetails AS A INNER JOIN UXPoliCashFlow AS B ON A.PoliKey = B.PoliKey)");
+                query.Append(" FROM " + reportJoinOpen + "(((vwPolicyDetails AS A INNER JOIN UXPoliCashFlow AS B ON A.PoliKey = B.PoliKey)");
                 query.Append("INNER JOIN UCSaleChanMast AS S ON A.SaleChanID = S.SaleChanID) ");
                 query.Append("INNER JOIN UCBranMast AS SB ON S.BranID= SB.BranID)");
                 query.Append(reportJoins);
@@ -268,7 +268,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 dataSet.Tables.Add(reportTable);
                 query = new StringBuilder();
                 query.Append("Select A.GrouCode,A.MembID, A.GrouID,A.MembInde,P.PoliKey,A.PoliNumb ,R.RideName,P.RideCommDate, P.RideSum,P.RidePrem, P.RideTerm, P.RidePremTerm,P.RideExpiDate ,A.InsuShorName, A.MembName AS ShorName");
-                query.Append(" FROM " + ((reportJoinOpen == null) ? null : reportJoinOpen.ToString()) + "((( vwPolicyDetails AS A  INNER JOIN (UXPoliRideInfo AS P INNER JOIN UXRideMast AS R ON P.RideID = R.RideID) ON A.PoliKey = P.PoliKey)");
+                query.Append(" FROM " + reportJoinOpen + "((( vwPolicyDetails AS A  INNER JOIN (UXPoliRideInfo AS P INNER JOIN UXRideMast AS R ON P.RideID = R.RideID) ON A.PoliKey = P.PoliKey)");
                 query.Append("INNER JOIN UCSaleChanMast AS S ON A.SaleChanID = S.SaleChanID) ");
                 query.Append("INNER JOIN UCBranMast AS SB ON S.BranID= SB.BranID)");
                 query.Append(reportJoins);
@@ -283,7 +283,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                 query = new StringBuilder();
                 query.Append("SELECT G.GrouID,G.GrouCode,M.MembId,M.ShorName,I.InsuID,I.InsuShorName,");
                 query.Append("P.PoliKey,P.PoliNumb,P.CommDate,PS.InstPrem,PS.PaymMode,P.PremMont,P.PremEndDate,PS.DueDate");
-                query.Append(" FROM ((((((" + ((calendarJoinOpen == null) ? null : calendarJoinOpen.ToString()) + "UXPolicy AS P");
+                query.Append(" FROM ((((((" + calendarJoinOpen + "UXPolicy AS P");
                 query.Append(" INNER JOIN UCGrouDeta AS M ON M.MembID = P.MembID)");
                 query.Append(" INNER JOIN UCGrouMast AS G ON G.GrouId = M.GrouId)");
                 query.Append(" INNER JOIN UXInsuMast AS I ON P.InsuId = I.InsuId)");
@@ -305,7 +305,7 @@ namespace Bralerio.AppServices.DataAccess.AccessDAL.VMGold.MI
                     query = new StringBuilder();
                     query.Append("SELECT A.GrouID,A.GrouCode,A.MembId,A.ShorName,0 as InsuID,'LIC' As InsuShorName,");
                     query.Append("0 as PoliKey,P.PolicyNo AS PoliNumb,P.ComDate AS CommDate,P.Premium as InstPrem,P.Payment as PaymMode,P.PremMonths as PremMont,P.PremEndDate,P.FUPDate as DueDate");
-                    query.Append(" FROM (" + ((licJoinOpen == null) ? null : licJoinOpen.ToString()) + "policies AS P INNER JOIN ");
+                    query.Append(" FROM (" + licJoinOpen + "policies AS P INNER JOIN ");
                     query.Append(" (SELECT G.GrouId,G.GrouCode,M.MembId,M.ShorName FROM UCGrouDeta AS M");
                     query.Append(" INNER JOIN UCGrouMast AS G ON G.GrouId = M.GrouId) AS A ON P.MembId = A.MembId)");
                     query.Append(licJoins);
